@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Xml;
+using FTM17DLL;
+using NFTMfile;
+using Xunit;
+
+namespace FTM17DLL.Tests
+{
+    /// <summary>
+    /// Calls GenapixClass as the host program does: the request in a NUL-padded char buffer, the
+    /// reply read back up to its first NUL.
+    /// </summary>
+    public class Host
+    {
+        public static readonly string Tree = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-tree.xml");
+
+        public IGenapix m_genapix = new GenapixClass();
+
+        public int Call(GenapiFunctionCodes code, string request, out string reply)
+        {
+            char[] buf = new char[32768];
+            request.CopyTo(0, buf, 0, request.Length);
+            int rc = m_genapix.genapix((int)code, ref buf, buf.Length);
+            reply = new string(buf).Split('\0')[0];
+            return rc;
+        }
+
+        /// <summary>Calls and checks the return code; gives the reply as a document.</summary>
+        public XmlDocument Reply(GenapiFunctionCodes code, string request, GenapiReturnCode expected = GenapiReturnCode.D4OK)
+        {
+            string reply;
+            Assert.Equal((int)expected, Call(code, request, out reply));
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(reply);
+            return doc;
+        }
+
+        public static Host Opened()
+        {
+            Host host = new Host();
+            string reply;
+            Assert.Equal((int)GenapiReturnCode.D4OK, host.Call(GenapiFunctionCodes.GENIMP_OPEN, Tree, out reply));
+            return host;
+        }
+
+        /// <summary>A request for one person, as the readers in CFTMfile parse it.</summary>
+        public static string Person(string inner)
+        {
+            return "<genapi><persons><person" + inner + "</person></persons></genapi>";
+        }
+    }
+}
