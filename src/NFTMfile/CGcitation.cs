@@ -69,22 +69,38 @@ namespace NFTMfile
         }
 
         /// <summary>
-        /// Always sets citXMLdoc to null and clears the iterator, so any later formatCitation for
-        /// another fact returns r4after.
+        /// Queues the citations of the fact factID: one of p's own facts when relID is 0, else a
+        /// fact of p's relationship relID. Answers the first of them, as getNextCitation does.
         /// </summary>
         public GenapiReturnCode getCitations(IPerson p, FactID factID, RelationshipID relID, out CGxmlDocument citXMLdoc)
         {
-            // Removed the citation gathering: so now this function does nothing
+            m_personID=p.ID;
+            m_factID=factID;
+            m_relID=relID;
+            m_citations=new Queue();
+
+            if (relID==0)
+            {
+                foreach (IFact fact in p.Facts.GetAll())
+                    if (fact.ID==factID)
+                        queueCit(fact, relID, ref m_citations);
+            }
+            else
+            {
+                foreach (IRelationship rel in p.GetRelationships())
+                    if (rel.ID==relID)
+                        foreach (IFact fact in rel.Facts.GetAll())
+                            if (fact.ID==factID)
+                                queueCit(fact, relID, ref m_citations);
+            }
 
             if (m_deb != null)
             {
-                m_deb.Write("\tCGsourceCitations/getNextCitation Bailing out\n"); m_deb.Flush();
+                m_deb.Write("\tCGsourceCitations/getCitations {0} citations for factID {1} relID {2}\n", m_citations.Count, factID, relID); m_deb.Flush();
             }
 
-            citXMLdoc=null;
-            m_citaIter=null;
-
-            return GenapiReturnCode.r4after;
+            m_citaIter=m_citations.GetEnumerator();
+            return getNextCitation(out citXMLdoc);
         }
 
         public GenapiReturnCode getNextCitation(out CGxmlDocument citXMLdoc)
@@ -119,8 +135,7 @@ namespace NFTMfile
 
             CGcitation cit=null;
 
-			// m_factID is only set in the constructor, so any fact id other than 0 takes this
-			// path.
+			// Another fact than the one getCitations last queued: queue that fact's citations.
 			if (factID!=m_factID)
 			{
                getCitations(p, factID, relID, out citXMLdoc);
@@ -232,7 +247,7 @@ namespace NFTMfile
                 return GenapiReturnCode.r4after;
             }
             citXMLdoc = new CGxmlDocument();
-            // The person id is the one stored by this object, which the constructor sets to 0.
+            // The person id is the one getCitations stored.
             XmlElement xperson = citXMLdoc.makeIDreply((int)m_personID);
             XmlElement eventList = citXMLdoc.CreateElement("event");
             eventList.SetAttribute("id", cit.m_factID.ToString());
