@@ -134,6 +134,7 @@ namespace NFTMfile
 				{
 					((IDisposable) m_dataService).Dispose();
 					m_dataService = null;
+					m_fileName = null;
 					GC.Collect();
 					m_bOpen = false;
 					ret_code = GenapiReturnCode.D4OK;

@@ -82,6 +82,7 @@ namespace NFTMfile
 			if(recno < 0) return GenapiReturnCode.r4bof;
 			if(recno >= m_tot) return GenapiReturnCode.r4after;
 			p = m_sortedPeople[recno];
+			m_cur = recno;
 			return GenapiReturnCode.D4OK;
 		}
 
