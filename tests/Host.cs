@@ -26,21 +26,26 @@ namespace FTM17DLL.Tests
             return rc;
         }
 
-        /// <summary>Calls and checks the return code; gives the reply as a document.</summary>
-        public XmlDocument Reply(GenapiFunctionCodes code, string request, GenapiReturnCode expected = GenapiReturnCode.D4OK)
+        /// <summary>Calls and checks the return code.</summary>
+        public string Expect(GenapiFunctionCodes code, string request, GenapiReturnCode expected = GenapiReturnCode.D4OK)
         {
             string reply;
             Assert.Equal((int)expected, Call(code, request, out reply));
+            return reply;
+        }
+
+        /// <summary>Calls and checks the return code; gives the reply as a document.</summary>
+        public XmlDocument Reply(GenapiFunctionCodes code, string request, GenapiReturnCode expected = GenapiReturnCode.D4OK)
+        {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(reply);
+            doc.LoadXml(Expect(code, request, expected));
             return doc;
         }
 
         public static Host Opened()
         {
             Host host = new Host();
-            string reply;
-            Assert.Equal((int)GenapiReturnCode.D4OK, host.Call(GenapiFunctionCodes.GENIMP_OPEN, Tree, out reply));
+            host.Expect(GenapiFunctionCodes.GENIMP_OPEN, Tree);
             return host;
         }
 

@@ -50,9 +50,9 @@ namespace FTM17DLL
             }
 
             str = new string(buf);
-            // The caller pads its buffer with NULs. They are trimmed so they are not sent as part
-            // of the request.
-            str = str.TrimEnd('\0');
+            // The request ends at its first NUL: the caller pads its buffer with NULs, and what
+            // follows them is not part of the request.
+            str = str.Split('\0')[0];
 
             if (m_deb != null)
             {
