@@ -91,7 +91,7 @@ namespace FTM17DLL.Tests
             Host host = Host.Opened();
             XmlDocument exact = host.Reply(GenapiFunctionCodes.GET_PEN, Host.Person("><name><given>john</given><family>SMITH</family></name>"));
             Assert.Equal("3", Recno(exact));
-            Assert.Equal("1", exact.SelectSingleNode("/genapi/persons/person/@id").Value);
+            Assert.Equal("1", Host.Id(exact));
             XmlDocument after = host.Reply(GenapiFunctionCodes.GET_PEN, Host.Person("><name><given>K</given><family>Smith</family></name>"));
             Assert.Equal("Robert", Given(after));
             Assert.Equal("4", CurrentRecord(host));

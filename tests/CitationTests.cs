@@ -13,7 +13,7 @@ namespace FTM17DLL.Tests
             string request = Host.Person(" id=\"1\"><event id=\"11\"/>");
 
             XmlDocument first = host.Reply(GenapiFunctionCodes.GET_FO, request);
-            Assert.Equal("1", first.SelectSingleNode("/genapi/persons/person/@id").Value);
+            Assert.Equal("1", Host.Id(first));
             Assert.Equal("11", first.SelectSingleNode("//event/@id").Value);
             Assert.Equal("Birth", first.SelectSingleNode("//event/type").InnerText);
             Assert.Equal("7", first.SelectSingleNode("//citation/@id").Value);
@@ -31,7 +31,7 @@ namespace FTM17DLL.Tests
             Assert.Null(second.SelectSingleNode("//source/repository"));
 
             XmlDocument end = host.Reply(GenapiFunctionCodes.GETN_FO, "", GenapiReturnCode.r4after);
-            Assert.Equal("0", end.SelectSingleNode("/genapi/persons/person/@id").Value);
+            Assert.Equal("0", Host.Id(end));
         }
 
         [Fact]
@@ -40,7 +40,7 @@ namespace FTM17DLL.Tests
             Host host = Host.Opened();
             XmlDocument reply = host.Reply(GenapiFunctionCodes.FORMAT_CIT,
                 "<genapi><person id=\"1\"><event id=\"11\"><citation id=\"8\"/></event></person></genapi>");
-            Assert.Equal("1", reply.SelectSingleNode("/genapi/persons/person/@id").Value);
+            Assert.Equal("1", Host.Id(reply));
             Assert.Equal("8", reply.SelectSingleNode("//citation/@id").Value);
             Assert.Equal("vol. 9", reply.SelectSingleNode("//citation/detail").InnerText);
         }

@@ -49,6 +49,12 @@ namespace FTM17DLL.Tests
             return host;
         }
 
+        /// <summary>The id of the person a reply holds.</summary>
+        public static string Id(XmlDocument reply)
+        {
+            return reply.SelectSingleNode("/genapi/persons/person/@id").Value;
+        }
+
         /// <summary>A request for one person, as the readers in CFTMfile parse it.</summary>
         public static string Person(string inner)
         {

@@ -15,11 +15,6 @@ namespace FTM17DLL.Tests
             return reply.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.Value ?? n.InnerText).ToArray();
         }
 
-        private static string Id(XmlDocument reply)
-        {
-            return reply.SelectSingleNode("/genapi/persons/person/@id").Value;
-        }
-
         [Fact]
         public void PersonById()
         {
@@ -47,9 +42,9 @@ namespace FTM17DLL.Tests
             Assert.Equal("12", host.Reply(GenapiFunctionCodes.GETN_EV, John).SelectSingleNode("//event/@id").Value);
             Assert.Equal("21", host.Reply(GenapiFunctionCodes.GETN_EV, John).SelectSingleNode("//event/relationship/@id").Value);
             XmlDocument relationship = host.Reply(GenapiFunctionCodes.GETN_EV, John);
-            Assert.Equal("1", Id(relationship));
+            Assert.Equal("1", Host.Id(relationship));
             Assert.Equal("2", relationship.SelectSingleNode("//relationship/Spouse/@id").Value);
-            Assert.Equal("0", Id(host.Reply(GenapiFunctionCodes.GETN_EV, John, GenapiReturnCode.r4after)));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.GETN_EV, John, GenapiReturnCode.r4after)));
             // Asking again for the same person starts the list again.
             Assert.Equal("11", host.Reply(GenapiFunctionCodes.GET_EV, John).SelectSingleNode("//event/@id").Value);
         }
@@ -59,10 +54,10 @@ namespace FTM17DLL.Tests
         {
             Host host = Host.Opened();
             XmlDocument father = host.Reply(GenapiFunctionCodes.GET_PARENTS, John);
-            Assert.Equal("3", Id(father));
+            Assert.Equal("3", Host.Id(father));
             Assert.Equal("William", father.SelectSingleNode("//name/given").InnerText);
-            Assert.Equal("4", Id(host.Reply(GenapiFunctionCodes.GETN_PARENTS, John)));
-            Assert.Equal("0", Id(host.Reply(GenapiFunctionCodes.GETN_PARENTS, John, GenapiReturnCode.r4after)));
+            Assert.Equal("4", Host.Id(host.Reply(GenapiFunctionCodes.GETN_PARENTS, John)));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.GETN_PARENTS, John, GenapiReturnCode.r4after)));
         }
 
         [Fact]
@@ -70,11 +65,11 @@ namespace FTM17DLL.Tests
         {
             Host host = Host.Opened();
             string robert = host.Reply(GenapiFunctionCodes.GET_PEP, Host.Person(" id=\"5\">")).InnerXml;
-            Assert.Equal("5", Id(host.Reply(GenapiFunctionCodes.GET_PEF, robert)));
-            Assert.Equal("6", Id(host.Reply(GenapiFunctionCodes.GETN_PE, "")));
-            Assert.Equal("0", Id(host.Reply(GenapiFunctionCodes.GETN_PE, "", GenapiReturnCode.r4after)));
-            Assert.Equal("5", Id(host.Reply(GenapiFunctionCodes.GET_PEM, robert)));
-            Assert.Equal("6", Id(host.Reply(GenapiFunctionCodes.GETN_PE, "")));
+            Assert.Equal("5", Host.Id(host.Reply(GenapiFunctionCodes.GET_PEF, robert)));
+            Assert.Equal("6", Host.Id(host.Reply(GenapiFunctionCodes.GETN_PE, "")));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.GETN_PE, "", GenapiReturnCode.r4after)));
+            Assert.Equal("5", Host.Id(host.Reply(GenapiFunctionCodes.GET_PEM, robert)));
+            Assert.Equal("6", Host.Id(host.Reply(GenapiFunctionCodes.GETN_PE, "")));
         }
 
         [Fact]
@@ -84,8 +79,8 @@ namespace FTM17DLL.Tests
             string parents = Host.Person("><parent id=\"4\"><gender>female</gender></parent><parent id=\"2\"/>"
                 + "<parent id=\"3\"><gender>male</gender></parent><parent id=\"1\"><gender>male</gender></parent>");
             Host host = Host.Opened();
-            Assert.Equal("1", Id(host.Reply(GenapiFunctionCodes.GET_PEF, parents)));
-            Assert.Equal("0", Id(host.Reply(GenapiFunctionCodes.GET_PEM, Host.Person("><parent id=\"3\"><gender>male</gender></parent>"), GenapiReturnCode.r4after)));
+            Assert.Equal("1", Host.Id(host.Reply(GenapiFunctionCodes.GET_PEF, parents)));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.GET_PEM, Host.Person("><parent id=\"3\"><gender>male</gender></parent>"), GenapiReturnCode.r4after)));
         }
 
         [Fact]
@@ -103,7 +98,7 @@ namespace FTM17DLL.Tests
         public void DefaultPersonIsTheFirstInTheFile()
         {
             XmlDocument reply = Host.Opened().Reply(GenapiFunctionCodes.DEFAULT_INDIV, "");
-            Assert.Equal("1", Id(reply));
+            Assert.Equal("1", Host.Id(reply));
             Assert.Equal("John", reply.SelectSingleNode("//name/given").InnerText);
         }
 
@@ -121,7 +116,7 @@ namespace FTM17DLL.Tests
             Host host = Host.Opened();
             Assert.Equal("john.jpg", host.Reply(GenapiFunctionCodes.PHOTO_NAME, John).SelectSingleNode("//person/photo").InnerText);
             Assert.Equal("mary.jpg", host.Reply(GenapiFunctionCodes.PHOTO_NAME, Host.Person(" id=\"2\">")).SelectSingleNode("//person/photo").InnerText);
-            Assert.Equal("0", Id(host.Reply(GenapiFunctionCodes.PHOTO_NAME, Host.Person(" id=\"3\">"), GenapiReturnCode.r4after)));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.PHOTO_NAME, Host.Person(" id=\"3\">"), GenapiReturnCode.r4after)));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace FTM17DLL.Tests
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(reply);
-                ids.Add(doc.SelectSingleNode("/genapi/persons/person/@id").Value);
+                ids.Add(Host.Id(doc));
                 rc = host.Call(GenapiFunctionCodes.GETN_MATCH, "", out reply);
             }
             Assert.Equal((int)GenapiReturnCode.r4eof, rc);
