@@ -128,7 +128,15 @@ namespace FTM17DLL
             AssemblyName[] references = asm.GetReferencedAssemblies();
             foreach (var nameref in references)
             {
-                Assembly asmref = Assembly.Load(nameref.FullName);
+                // A reference that can't be found or loaded is logged below, not thrown.
+                Assembly asmref = null;
+                try
+                {
+                    asmref = Assembly.Load(nameref.FullName);
+                }
+                catch (Exception)
+                {
+                }
                 if (asmref != null)
                     dumpAssemblies(ref asmref, ref m_deb, depth + 1);
                 else
@@ -169,10 +177,13 @@ namespace FTM17DLL
                 if (value == null || value.ToString().Equals(""))
                     return false;
 
-                // The command string may hold arguments after the path. Nothing computed from here
-                // on is used, and only the return value carries any result.
-                string root = Path.GetPathRoot(value.ToString());
-                string directory = Path.GetDirectoryName(value.ToString());
+                // The command string holds the program's path, quoted when it has spaces, then its
+                // arguments; only the path goes to the Path methods, which throw on quotes. Nothing
+                // computed from here on is used, and only the return value carries any result.
+                string command = value.ToString();
+                string program = command.StartsWith("\"") ? command.Split('"')[1] : command.Split(' ')[0];
+                string root = Path.GetPathRoot(program);
+                string directory = Path.GetDirectoryName(program);
                 string path = Path.Combine(root,directory);
 
                 return true;
