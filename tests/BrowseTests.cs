@@ -49,6 +49,14 @@ namespace FTM17DLL.Tests
         }
 
         [Fact]
+        public void EmptyFileHasNoFirstPerson()
+        {
+            Host host = new Host();
+            host.Expect(GenapiFunctionCodes.GENIMP_OPEN, Host.TreeFile(""));
+            Assert.Equal("0", Host.Id(host.Reply(GenapiFunctionCodes.GETF_PEP, "", GenapiReturnCode.r4eof)));
+        }
+
+        [Fact]
         public void MoveInTheIndex()
         {
             Host host = Host.Opened();

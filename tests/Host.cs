@@ -55,6 +55,14 @@ namespace FTM17DLL.Tests
             return reply.SelectSingleNode("/genapi/persons/person/@id").Value;
         }
 
+        /// <summary>Writes a tree file in the stand-in's format and gives its path.</summary>
+        public static string TreeFile(string persons)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<tree>" + persons + "</tree>");
+            return path;
+        }
+
         /// <summary>A request for one person, as the readers in CFTMfile parse it.</summary>
         public static string Person(string inner)
         {

@@ -48,8 +48,13 @@ namespace NFTMfile
 
 		public GenapiReturnCode getFirst(out IPerson p)
 		{
+			// An empty index has no first person.
+			if (m_tot == 0)
+			{
+				p = null;
+				return GenapiReturnCode.r4eof;
+			}
 			m_cur = 0;
-        	// Assumes at least one person; an empty index throws here instead of returning r4eof.
         	p = m_sortedPeople[m_cur];
 			return GenapiReturnCode.D4OK;
 		}
