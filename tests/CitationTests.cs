@@ -55,6 +55,9 @@ namespace FTM17DLL.Tests
             Assert.Equal("Marriage", reply.SelectSingleNode("//event/type").InnerText);
             Assert.Equal("9", reply.SelectSingleNode("//citation/@id").Value);
             Assert.Equal("1924 Q2", reply.SelectSingleNode("//citation/detail").InnerText);
+            // The same fact, formatted for the other spouse, comes back under her id.
+            Assert.Equal("2", Host.Id(host.Reply(GenapiFunctionCodes.FORMAT_CIT,
+                "<genapi><person id=\"2\"><event id=\"41\"><relationship id=\"21\"/><citation id=\"9\"/></event></person></genapi>")));
         }
     }
 }

@@ -135,8 +135,8 @@ namespace NFTMfile
 
             CGcitation cit=null;
 
-			// Another fact than the one getCitations last queued: queue that fact's citations.
-			if (factID!=m_factID)
+			// Another fact or person than getCitations last queued: queue that fact's citations.
+			if (factID!=m_factID || p.ID!=m_personID)
 			{
                getCitations(p, factID, relID, out citXMLdoc);
 			}
