@@ -181,6 +181,7 @@ namespace NFTMfile
                     m_deb.Write("\tCGperson/genEvent skipped type {0} \"{1}\"\n", fact.ID, fact.ToString());
                     m_deb.Flush();
                 }
+                return null;
             }
             return xel;
         }
@@ -574,13 +575,13 @@ namespace NFTMfile
                             if (m_deb != null)
                             {
                                 m_deb.Write("\t\t\tCGperson/getPerson 'facts = null' or facts.Count = {2}  other.ID {0} relationship.ID {1}\n",
-                                                other.ID, relationship.ID, facts.Count);
+                                                other != null ? (int)other.ID : 0, relationship.ID, facts != null ? facts.Count : 0);
                                 m_deb.Flush();
                             }
                             // This branch runs when GetAll returns null or an empty list even
                             // though Facts.Count was positive. With a null fact, genEvent writes a
                             // "Marriage" type element.
-                            XmlElement xmlEvent = genEvent(ref personXMLdoc, null, (int)other.ID, false, relationship);
+                            XmlElement xmlEvent = genEvent(ref personXMLdoc, null, other != null ? (int)other.ID : 0, false, relationship);
                             if (xmlEvent != null)
                                 xel.AppendChild(xmlEvent);
                         }
