@@ -718,6 +718,9 @@ namespace NFTMfile
 				m_fileName   != fileName )
 			{
 				m_fileName   = fileName;
+				// The file open before is let go first, so a failed load leaves no service behind.
+				if (m_dataService != null) ((IDisposable) m_dataService).Dispose();
+				m_dataService = null;
 				// open the interface
 				try
 				{
@@ -745,6 +748,7 @@ namespace NFTMfile
 				// Clearing the name makes the next open with the same name try again, not reuse
 				// the failed state.
 				m_fileName = null;
+				m_bOpen = false;
 				if (m_deb != null)
 				{
 					m_deb.Write("\tCFTMfile/openFile {0} 'GetDataService' failed\n", fileName);
@@ -781,7 +785,11 @@ namespace NFTMfile
 				m_deb.Flush();
 			}
 			//
-			m_extract_ev.m_id = 0;
+			// People, facts and citations cached from the file open before are dropped.
+			m_extract_ev.m_id = m_extract_par.m_id = m_extract_chi.m_id = 0;
+			m_person = null;
+			m_cita = new CGsourceCitations();
+			m_cita.m_deb = m_deb;
 			bufout = "OK";
 			return true;
 		}
@@ -1286,8 +1294,8 @@ namespace NFTMfile
 				bufout = "";
 				return GenapiReturnCode.r4after;
 			}
-			// m_cita is created in the constructor and never reset here, so this branch runs only
-			// if another path clears it.
+			// m_cita is created in the constructor and renewed by openFile, never cleared, so this
+			// branch runs only if another path clears it.
 			if (m_cita == null) 
 			{
 				if (m_deb != null)
