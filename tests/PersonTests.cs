@@ -18,7 +18,8 @@ namespace FTM17DLL.Tests
         [Fact]
         public void PersonById()
         {
-            XmlDocument john = Host.Opened().Reply(GenapiFunctionCodes.GET_PEP, John);
+            Host host = Host.Opened();
+            XmlDocument john = host.Reply(GenapiFunctionCodes.GET_PEP, John);
             XmlNode person = john.SelectSingleNode("/genapi/persons/person");
             Assert.Equal("101", person.Attributes["pid"].Value);
             Assert.Equal("John", person.SelectSingleNode("name/given").InnerText);
@@ -32,6 +33,23 @@ namespace FTM17DLL.Tests
             Assert.Equal(new[] { "5", "6" }, Values(john, "//person/child/@id"));
             Assert.Equal("2", person.SelectSingleNode("relationship[@id='21']/Spouse/@id").Value);
             Assert.Equal("2", person.SelectSingleNode("event[@id='41']/spouse/@id").Value);
+            Assert.Equal("Done", host.Expect(GenapiFunctionCodes.GET_PEP, Host.Person(">"), GenapiReturnCode.r4after));
+        }
+
+        [Fact]
+        public void PersonTextWithAMissingNameKeepsTheEventsToWalk()
+        {
+            CGxmlDocument person = new CGxmlDocument();
+            person.LoadXml(Host.Person(" id=\"9\"><name><family>Kay</family></name><event id=\"1\"><type>Birth</type></event>"));
+            CGpersonExtract extract = new CGpersonExtract();
+            extract.excerpt(person);
+            Assert.Equal("Kay (9), Birth \n", extract.ToString());
+            CGxmlDocument ev;
+            Assert.Equal(GenapiReturnCode.D4OK, extract.nextEvent(out ev));
+            Assert.Equal("1", ev.SelectSingleNode("//event/@id").Value);
+            person.LoadXml(Host.Person(" id=\"8\">"));
+            extract.excerpt(person);
+            Assert.Equal(" (8)\n", extract.ToString());
         }
 
         [Fact]

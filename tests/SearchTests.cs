@@ -32,6 +32,8 @@ namespace FTM17DLL.Tests
             Assert.Equal(new[] { "1" }, Matches(host, "<given>JO</given><family>smi</family>"));
             Assert.Equal(new[] { "4", "7" }, Matches(host, "<given>ann</given><family/>"));
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, Matches(host, "<given/><family/>"));
+            host.Expect(GenapiFunctionCodes.GENIMP_QUERY, Host.Person("><!-- by name --><name><given>JO</given><family>smi</family></name>"));
+            Assert.Equal("1", Host.Id(host.Reply(GenapiFunctionCodes.GET_MATCH, "")));
         }
     }
 }

@@ -1019,9 +1019,8 @@ namespace NFTMfile
 				return 0;
 			}
 			string attr = person.GetAttribute(attrib);
-			// GetAttribute never returns null, so a missing attribute reaches Convert.ToInt32 as
-			// "".
-			if (attr != null) return Convert.ToInt32(attr);
+			// GetAttribute gives "" for a missing attribute, which reads as 0.
+			if (attr != null && attr.Length > 0) return Convert.ToInt32(attr);
 			else
 			{
 				return 0;
@@ -1370,8 +1369,7 @@ namespace NFTMfile
 			if (relatEl != null)
 			{
 				attr = relatEl.GetAttribute("id");
-				// The relationship id has no length test, so an empty id attribute throws here.
-				if (attr != null) relID = Convert.ToInt32(attr);
+				if (attr != null && attr.Length > 0) relID = Convert.ToInt32(attr);
 			}
 			if (m_deb != null)
 			{
@@ -1485,7 +1483,7 @@ namespace NFTMfile
 			XmlElement citEl    = (XmlElement) evEl["citation"];
 			if (citEl == null) return 0;
 			string attr         = citEl.GetAttribute("id");
-			if (attr != null) return Convert.ToInt32(attr);
+			if (attr != null && attr.Length > 0) return Convert.ToInt32(attr);
 			return 0;
 		}
 		// ---------------------------------------------------------------------------

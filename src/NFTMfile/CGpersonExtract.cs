@@ -91,6 +91,11 @@ namespace NFTMfile
             m_gender="";
             m_note="";
             m_id=(PersonID)0;
+            // Until the new queues are filled, the iterators walk them empty, not the last person's.
+            m_eventIter=m_events.GetEnumerator();
+            m_childIter=m_childs.GetEnumerator();
+            m_relationIter=m_relationships.GetEnumerator();
+            m_parentIter=m_parents.GetEnumerator();
 
             XmlElement genderElement;
             XmlNode genXPath;
@@ -126,17 +131,17 @@ namespace NFTMfile
             if (genderElement!=null)
                 m_gender=genderElement.FirstChild.Value;
 
-            // This cast assumes every child of person is an element. Only the last name, note or
+            // Comments and text under person fall to the default case. Only the last name, note or
             // gender element found is kept; events, parents, children and relationships all
             // accumulate in document order.
-            XmlElement child = (XmlElement)persXPath.FirstChild;
+            XmlNode child = persXPath.FirstChild;
             
             while (child != null)
             {
                 switch (child.Name)
                 {
                     case "name":
-                        m_name=child;
+                        m_name=(XmlElement)child;
                         break;
 
                     case "event":
@@ -154,10 +159,10 @@ namespace NFTMfile
 
                     // A child. Able to extract the child number
                     case "child":
-                        // GetAttribute returns an empty string, not null, when id is absent, and
-                        // Convert.ToInt32 throws on an empty string.
-                        childString=child.GetAttribute("id");
-                        if (childString != null)
+                        // GetAttribute returns an empty string, not null, when id is absent; such a
+                        // child is skipped.
+                        childString=((XmlElement)child).GetAttribute("id");
+                        if (childString != null && childString.Length > 0)
                         {
                             childID=Convert.ToInt32(childString);
                             m_childs.Enqueue(childID);
@@ -175,7 +180,7 @@ namespace NFTMfile
                         break;
                 }
                 
-                child = (XmlElement)child.NextSibling;
+                child = child.NextSibling;
             }
             
             // The enumerators are taken after the queues are filled. Enqueueing later would make
@@ -265,8 +270,8 @@ namespace NFTMfile
         }
 
         /// <summary>
-        /// Uses the name element and the event iterator, so excerpt must have found a name. For
-        /// example, "Ann Lee (12), birth 1900 York \n".
+        /// Uses the name element and the events, so excerpt must have run. For example,
+        /// "Ann Lee (12), birth 1900 York \n".
         /// </summary>
         public override string ToString()
         {
@@ -275,12 +280,12 @@ namespace NFTMfile
 
             string str="";
 
-            XmlElement nameGiven=m_name["given"];
-            XmlElement nameFamily=m_name["family"];
+            XmlElement nameGiven=m_name!=null ? m_name["given"] : null;
+            XmlElement nameFamily=m_name!=null ? m_name["family"] : null;
 
-            if (nameGiven.FirstChild!=null)
+            if (nameGiven!=null && nameGiven.FirstChild!=null)
                 str=nameGiven.FirstChild.Value;
-            if (nameFamily.FirstChild!=null)
+            if (nameFamily!=null && nameFamily.FirstChild!=null)
             {
                 if (str.Length>0)
                     str=str.Insert(str.Length, " "); 
@@ -289,14 +294,13 @@ namespace NFTMfile
 
             str+=string.Format(" ({0})", m_id);
 
-            // Rewinds the event iterator and leaves it at the end, so a later nextEvent call goes
-            // straight on to relationships.
-            m_eventIter.Reset();
+            // Walks the events with its own iterator, so nextEvent goes on where it was.
+            IEnumerator evIter=m_events.GetEnumerator();
 
             // NOTE: this lists and identifies all events in the extract
-            for (bool didev=m_eventIter.MoveNext(); didev; didev=m_eventIter.MoveNext())
+            for (bool didev=evIter.MoveNext(); didev; didev=evIter.MoveNext())
             {
-                XmlElement ev=(XmlElement)m_eventIter.Current;
+                XmlElement ev=(XmlElement)evIter.Current;
                 str+=", ";
                 XmlElement evWhat=ev["type"];
                 if (evWhat!=null)
