@@ -1011,7 +1011,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			if (persons != null) person = persons["person"];
 			else person = xnode["person"];
 			if (person == null) 
@@ -1041,7 +1041,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			if (persons != null) person = persons["person"];
 			else person = xnode["person"];
 			if (person == null) return 0;
@@ -1121,7 +1121,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			// The position is read only under a persons wrapper, unlike pull, which also accepts a
 			// bare person root.
 			if (persons != null) person = persons["position"];
@@ -1340,11 +1340,11 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			if (persons != null) person = persons["person"];
 			else person = xnode["person"];
 			if (person == null) return 0;
-			XmlElement eventEl = (XmlElement) person["event"];
+			XmlElement eventEl = person["event"];
 			if (eventEl == null) return 0;
 			if (m_deb != null)
 			{
@@ -1358,14 +1358,14 @@ namespace NFTMfile
 				m_deb.Flush();
 			}
 			// The length test lets a missing event id give 0 instead of failing on "".
-			if (attr != null && attr.Length > 0) factID = Convert.ToInt32(attr.ToString());
+			if (attr != null && attr.Length > 0) factID = Convert.ToInt32(attr);
 			else                                 factID = 0;
 			if (m_deb != null)
 			{
 				m_deb.Write("\tCFTMfile/pullFactRelID before 'eventEl[\"relationship\"]'\n");
 				m_deb.Flush();
 			}
-			XmlElement relatEl = (XmlElement) eventEl["relationship"];
+			XmlElement relatEl = eventEl["relationship"];
 			if (relatEl != null)
 			{
 				attr = relatEl.GetAttribute("id");
@@ -1376,13 +1376,13 @@ namespace NFTMfile
 				m_deb.Write("\tCFTMfile/pullFactRelID after 'relatEl.GetAttribute(\"id\")' relID = {0}\n", relID);
 				m_deb.Flush();
 			}
-			XmlElement typeEl = (XmlElement) eventEl["type"];
+			XmlElement typeEl = eventEl["type"];
 			if (typeEl != null )
 			{
 				if (typeEl.FirstChild != null &&
 					typeEl.FirstChild.Value != null)
 				{
-					type = typeEl.FirstChild.Value.ToString();
+					type = typeEl.FirstChild.Value;
 					if (m_deb != null)
 					{
 						m_deb.Write("\tCFTMfile/pullFactRelID/typeEl type = {0}\n", type);
@@ -1412,7 +1412,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			// Like pullPos, the skip count is read only under a persons wrapper; a negative value
 			// is passed on to the index unchanged.
 			if (persons != null) person = persons["skip"];
@@ -1433,7 +1433,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			if (persons != null) person = persons["currentRecord"];
 			if (person == null) return 0;
 			string attr = person.FirstChild.Value;
@@ -1451,7 +1451,7 @@ namespace NFTMfile
 			if (xnode.NodeType == XmlNodeType.XmlDeclaration) //skip the first line
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
-			XmlElement persons = (XmlElement) xnode["persons"];
+			XmlElement persons = xnode["persons"];
 			if (persons != null) person = persons["key"];
 			if (person == null) return GenapiKeyType.KEY_UNDEFINED;
 			string attr = person.FirstChild.Value;
@@ -1476,11 +1476,11 @@ namespace NFTMfile
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
 			// Unlike pull, there is no persons wrapper here; the person must be the document root.
-			XmlElement person   = (XmlElement) xnode["person"];
+			XmlElement person   = xnode["person"];
 			if (person == null) return 0;
-			XmlElement evEl     = (XmlElement) person["event"];
+			XmlElement evEl     = person["event"];
 			if (evEl == null) return 0;
-			XmlElement citEl    = (XmlElement) evEl["citation"];
+			XmlElement citEl    = evEl["citation"];
 			if (citEl == null) return 0;
 			string attr         = citEl.GetAttribute("id");
 			if (attr != null && attr.Length > 0) return Convert.ToInt32(attr);

@@ -210,11 +210,11 @@ namespace NFTMfile
 				if(xNode.NextSibling != null) xNode = xNode.NextSibling;
 		
 		// Accepts either a persons wrapper holding person, or person directly under the root.
-		XmlElement	elem1 = (XmlElement) xNode ["persons"];
+		XmlElement	elem1 = xNode["persons"];
 			if(elem1 != null)
-				elem = (XmlElement) elem1 ["person"];
+				elem = elem1["person"];
 			else
-				elem = (XmlElement) xNode ["person"];
+				elem = xNode["person"];
 			if(elem == null)
 			{
 				if(m_deb != null)
@@ -225,7 +225,7 @@ namespace NFTMfile
 				return;
 			}
 
-			XmlElement	elem2 = (XmlElement)elem ["name"];
+			XmlElement	elem2 = elem["name"];
 			if(elem2 == null)
 			{
 				if(m_deb != null)
@@ -236,11 +236,11 @@ namespace NFTMfile
 				return;
 			}
 		
-			XmlElement	elem3 = (XmlElement)elem2 ["given"];
+			XmlElement	elem3 = elem2["given"];
 			// Element text is read from the first child only, so an empty element leaves the field
 			// empty.
 			if(elem3 != null && elem3.FirstChild != null)
-				given = (string)elem3.FirstChild.Value;
+				given = elem3.FirstChild.Value;
 			else
 			{
 				if(m_deb != null)
@@ -250,9 +250,9 @@ namespace NFTMfile
 				}
 			}
 
-			XmlElement	elem4 = (XmlElement)elem2 ["family"];
+			XmlElement	elem4 = elem2["family"];
 			if(elem4 != null && elem4.FirstChild != null)
-				surname = (string)elem4.FirstChild.Value;
+				surname = elem4.FirstChild.Value;
 			else
 			{
 				if(m_deb != null)
@@ -262,9 +262,9 @@ namespace NFTMfile
 				}
 			}
 
-			XmlElement	elem5 = (XmlElement)elem2 ["suffix"];
+			XmlElement	elem5 = elem2["suffix"];
 			if(elem5 != null && elem5.FirstChild != null)
-				suffix = (string)elem5.FirstChild.Value;
+				suffix = elem5.FirstChild.Value;
 		}
 	}
 }

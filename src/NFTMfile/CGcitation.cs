@@ -54,7 +54,7 @@ namespace NFTMfile
         public void queueCit(IFact fact, RelationshipID relID, ref Queue m_citations)
         {
             // Get the citations of the fact to a queue
-            IList<ICitation> citeList=((ICitationContainer)fact).Citations.GetAll();
+            IList<ICitation> citeList=fact.Citations.GetAll();
             foreach (ICitation t_cit in citeList)
             {
                 CGcitation cit=new CGcitation();

@@ -168,7 +168,7 @@ namespace NFTMfile
             if (rel != null && rel.ID > 0)
             {
                 XmlElement xel_relationship = xd.CreateElement("relationship");
-                xel_relationship.SetAttribute("id", Convert.ToString((int)rel.ID));
+                xel_relationship.SetAttribute("id", rel.ID.ToString());
                 xel.AppendChild(xel_relationship);
                 bReturn = true;
             }
