@@ -40,8 +40,7 @@ namespace FTM17DLL
             {
                 if (m_deb != null)
                 {
-                    string version = "2010";
-                    m_deb.Write("Initializing m_ftmFile ver. {0}\n", version);
+                    m_deb.Write("Initializing m_ftmFile ver. 2010\n");
                     m_deb.Flush();
                 }
                 m_ftmFile = new NFTMfile.CFTMfile();

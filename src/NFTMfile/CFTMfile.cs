@@ -1171,7 +1171,7 @@ namespace NFTMfile
 			//
 			m_person = m_dataService.People.Get(id);
 			XmlElement env, person, photoEl;
-			IMedia photo, photo0;
+			IMedia photo;
 			IMediaContainer m;
 			XmlText photoTx;
 			if (m_deb != null)
@@ -1211,8 +1211,7 @@ namespace NFTMfile
 				{
 					while (all.MoveNext())
 					{
-						photo0 = all.Current;
-						photo = photo0;
+						photo = all.Current;
 						break;
 					}
 				}
@@ -1266,9 +1265,8 @@ namespace NFTMfile
 		// ---------------------------------------------------------------------------
 		public GenapiReturnCode getn_fo(out string bufout)
 		{
-			CGxmlDocument xd = new CGxmlDocument();
-			// The returned document replaces the one just created; the next citation follows the
-			// cursor set by the last get_fo.
+			CGxmlDocument xd;
+			// The next citation follows the cursor set by the last get_fo.
 			GenapiReturnCode ret = m_cita.getNextCitation(out xd);
 			bufout = xd.InnerXml;
 			if (m_deb != null)
@@ -1281,7 +1279,7 @@ namespace NFTMfile
 		// ---------------------------------------------------------------------------
 		public GenapiReturnCode format_cit(PersonID id, FactID factID, RelationshipID relID, SourceID citID, out string bufout)
 		{
-			CGxmlDocument xd = new CGxmlDocument();
+			CGxmlDocument xd;
 			m_person = m_dataService.People.Get(id);
 			if (m_person == null) 
 			{

@@ -543,8 +543,7 @@ namespace NFTMfile
                             {
                                 if (m_deb != null)
                                 {
-                                    int rid = Convert.ToInt32((int)relationship.ID);
-                                    m_deb.Write("\t\t\t\tCGperson/getPerson got relationship {0} fact {1} {2} {3}\n", rid,
+                                    m_deb.Write("\t\t\t\tCGperson/getPerson got relationship {0} fact {1} {2} {3}\n", (int)relationship.ID,
                                     fd.ID, fd.Type.ToString(), fd.ToString());
                                     m_deb.Flush();
                                 }
