@@ -370,12 +370,12 @@ namespace NFTMfile
 				}
 				xd = new CGxmlDocument();
 				XmlElement env     = xd.writeHeader();
-				XmlElement person  = xd.CreateElement("total");
+				XmlElement valueEl = xd.CreateElement("total");
 				// The count is read live from the data service, not from m_totPersons, which is
 				// fixed at open time.
-				XmlText    textEl  = xd.CreateTextNode(m_dataService.PersonCount.ToString());
-				person.AppendChild(textEl);
-				env.AppendChild(person);
+				XmlText    valueTx = xd.CreateTextNode(m_dataService.PersonCount.ToString());
+				valueEl.AppendChild(valueTx);
+				env.AppendChild(valueEl);
 				if (xd.InnerXml != null) bufout = xd.InnerXml;
 				else                     bufout = "";		
 				break;
@@ -527,13 +527,13 @@ namespace NFTMfile
 				}
 				xd = new CGxmlDocument();
 				env     = xd.writeHeader();
-				person  = xd.CreateElement("position");
+				valueEl = xd.CreateElement("position");
 				double pos;
 				// pos is written into the reply even when getPosition reports a failure.
 				ret_code = m_alphaIndex.getPosition(out pos);
-				textEl  = xd.CreateTextNode(pos.ToString());
-				person.AppendChild(textEl);
-				env.AppendChild(person);
+				valueTx = xd.CreateTextNode(pos.ToString());
+				valueEl.AppendChild(valueTx);
+				env.AppendChild(valueEl);
 				bufout = xd.InnerXml;		
 				break;
 			//
@@ -622,10 +622,10 @@ namespace NFTMfile
 				}
 				xd = new CGxmlDocument();
 				env     = xd.writeHeader();
-				person  = xd.CreateElement("currentRecord");
-				textEl  = xd.CreateTextNode(m_alphaIndex.m_cur.ToString());
-				person.AppendChild(textEl);
-				env.AppendChild(person);
+				valueEl = xd.CreateElement("currentRecord");
+				valueTx = xd.CreateTextNode(m_alphaIndex.m_cur.ToString());
+				valueEl.AppendChild(valueTx);
+				env.AppendChild(valueEl);
 				bufout = xd.InnerXml;		
 				break;
 			//
@@ -860,19 +860,19 @@ namespace NFTMfile
 			return m_extract_ev.nextEvent(out evXMLdoc);
 		}
 		// ---------------------------------------------------------------------------
-		public GenapiReturnCode get_parents(PersonID id, out CGxmlDocument evXMLdoc)
+		public GenapiReturnCode get_parents(PersonID id, out CGxmlDocument parXMLdoc)
 		{
 			if (id != m_extract_par.m_id) //new person, need to massage data
 			{
-				get_pep(id, out evXMLdoc);
+				get_pep(id, out parXMLdoc);
 				//
 				// prepare file mode
 				//
-				m_extract_par.excerpt(evXMLdoc);
+				m_extract_par.excerpt(parXMLdoc);
 			}
 			else m_extract_par.initPar();
 			//
-			return getn_parents(id, out evXMLdoc);
+			return getn_parents(id, out parXMLdoc);
 		}
 		// ---------------------------------------------------------------------------
 		public GenapiReturnCode getn_parents(PersonID id, out CGxmlDocument parXMLdoc)
@@ -1033,7 +1033,7 @@ namespace NFTMfile
 			xmlin.XmlResolver = null;
 			XmlElement           person = null;
 			XmlElement           parent = null;
-			XmlElement           gendel = null;
+			XmlElement           genderEl = null;
 			XmlText				 genTx  = null;
 			if (bufin.Length == 0) return 0;
 			xmlin.LoadXml(bufin);
@@ -1058,10 +1058,10 @@ namespace NFTMfile
 			// comment node between parents causes an invalid cast.
 			while (parent != null) //for each parent
 			{
-				gendel = parent["gender"];
-				if (gendel != null) 
+				genderEl = parent["gender"];
+				if (genderEl != null) 
 				{
-					genTx = (XmlText) gendel.FirstChild;
+					genTx = (XmlText) genderEl.FirstChild;
 					if (genTx != null) 
 					{
 						if (m_deb != null)
@@ -1114,7 +1114,7 @@ namespace NFTMfile
 		{
 			XmlDocument          xmlin  = new XmlDocument();
 			xmlin.XmlResolver = null;
-			XmlElement           person = null;
+			XmlElement           posEl  = null;
 			if (bufin.Length == 0) return 0.0;
 			xmlin.LoadXml(bufin);
 			XmlNode xnode = xmlin.FirstChild;
@@ -1124,9 +1124,9 @@ namespace NFTMfile
 			XmlElement persons = xnode["persons"];
 			// The position is read only under a persons wrapper, unlike pull, which also accepts a
 			// bare person root.
-			if (persons != null) person = persons["position"];
-			if (person == null) return 0.0;
-			string attr = person.FirstChild.Value;
+			if (persons != null) posEl = persons["position"];
+			if (posEl == null) return 0.0;
+			string attr = posEl.FirstChild.Value;
 			return Convert.ToDouble(attr);
 		}
 		// ---------------------------------------------------------------------------
@@ -1403,7 +1403,7 @@ namespace NFTMfile
 		{
 			XmlDocument          xmlin  = new XmlDocument();
 			xmlin.XmlResolver = null;
-			XmlElement           person = null;
+			XmlElement           skipEl = null;
 			if (bufin.Length == 0) return 0;
 			xmlin.LoadXml(bufin);
 			XmlNode xnode = xmlin.FirstChild;
@@ -1413,10 +1413,10 @@ namespace NFTMfile
 			XmlElement persons = xnode["persons"];
 			// Like pullPos, the skip count is read only under a persons wrapper; a negative value
 			// is passed on to the index unchanged.
-			if (persons != null) person = persons["skip"];
-			if (person == null) return 0;
+			if (persons != null) skipEl = persons["skip"];
+			if (skipEl == null) return 0;
 			// An empty skip element has no first child and fails here.
-			string attr = person.FirstChild.Value;
+			string attr = skipEl.FirstChild.Value;
 			return Convert.ToInt32(attr);
 		}
 		// ---------------------------------------------------------------------------
@@ -1424,7 +1424,7 @@ namespace NFTMfile
 		{
 			XmlDocument          xmlin  = new XmlDocument();
 			xmlin.XmlResolver = null;
-			XmlElement           person = null;
+			XmlElement           recEl  = null;
 			if (bufin.Length == 0) return 0;
 			xmlin.LoadXml(bufin);
 			XmlNode xnode = xmlin.FirstChild;
@@ -1432,9 +1432,9 @@ namespace NFTMfile
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
 			XmlElement persons = xnode["persons"];
-			if (persons != null) person = persons["currentRecord"];
-			if (person == null) return 0;
-			string attr = person.FirstChild.Value;
+			if (persons != null) recEl = persons["currentRecord"];
+			if (recEl == null) return 0;
+			string attr = recEl.FirstChild.Value;
 			return Convert.ToInt32(attr);
 		}
 		// ---------------------------------------------------------------------------
@@ -1442,7 +1442,7 @@ namespace NFTMfile
 		{
 			XmlDocument          xmlin  = new XmlDocument();
 			xmlin.XmlResolver = null;
-			XmlElement           person = null;
+			XmlElement           keyEl  = null;
 			if (bufin.Length == 0) return GenapiKeyType.KEY_UNDEFINED;
 			xmlin.LoadXml(bufin);
 			XmlNode xnode = xmlin.FirstChild;
@@ -1450,9 +1450,9 @@ namespace NFTMfile
 				if (xnode.NextSibling != null)
 					xnode = xnode.NextSibling;
 			XmlElement persons = xnode["persons"];
-			if (persons != null) person = persons["key"];
-			if (person == null) return GenapiKeyType.KEY_UNDEFINED;
-			string attr = person.FirstChild.Value;
+			if (persons != null) keyEl = persons["key"];
+			if (keyEl == null) return GenapiKeyType.KEY_UNDEFINED;
+			string attr = keyEl.FirstChild.Value;
 			if (m_deb != null)
 			{
 				m_deb.Write("pullKey = {0}\n", attr);

@@ -193,7 +193,7 @@ namespace NFTMfile
 		public void pullName(string bufin, out string given, out string surname, out string suffix)
 		{
 		XmlDocument	xdoc = new XmlDocument();
-		XmlElement  elem = null;
+		XmlElement  personEl = null;
 		XmlNode     xNode;
 			
 			suffix = surname = given = "";
@@ -210,12 +210,12 @@ namespace NFTMfile
 				if(xNode.NextSibling != null) xNode = xNode.NextSibling;
 		
 		// Accepts either a persons wrapper holding person, or person directly under the root.
-		XmlElement	elem1 = xNode["persons"];
-			if(elem1 != null)
-				elem = elem1["person"];
+		XmlElement	personsEl = xNode["persons"];
+			if(personsEl != null)
+				personEl = personsEl["person"];
 			else
-				elem = xNode["person"];
-			if(elem == null)
+				personEl = xNode["person"];
+			if(personEl == null)
 			{
 				if(m_deb != null)
 				{
@@ -225,8 +225,8 @@ namespace NFTMfile
 				return;
 			}
 
-			XmlElement	elem2 = elem["name"];
-			if(elem2 == null)
+			XmlElement	nameEl = personEl["name"];
+			if(nameEl == null)
 			{
 				if(m_deb != null)
 				{
@@ -236,11 +236,11 @@ namespace NFTMfile
 				return;
 			}
 		
-			XmlElement	elem3 = elem2["given"];
+			XmlElement	givenEl = nameEl["given"];
 			// Element text is read from the first child only, so an empty element leaves the field
 			// empty.
-			if(elem3 != null && elem3.FirstChild != null)
-				given = elem3.FirstChild.Value;
+			if(givenEl != null && givenEl.FirstChild != null)
+				given = givenEl.FirstChild.Value;
 			else
 			{
 				if(m_deb != null)
@@ -250,9 +250,9 @@ namespace NFTMfile
 				}
 			}
 
-			XmlElement	elem4 = elem2["family"];
-			if(elem4 != null && elem4.FirstChild != null)
-				surname = elem4.FirstChild.Value;
+			XmlElement	familyEl = nameEl["family"];
+			if(familyEl != null && familyEl.FirstChild != null)
+				surname = familyEl.FirstChild.Value;
 			else
 			{
 				if(m_deb != null)
@@ -262,9 +262,9 @@ namespace NFTMfile
 				}
 			}
 
-			XmlElement	elem5 = elem2["suffix"];
-			if(elem5 != null && elem5.FirstChild != null)
-				suffix = elem5.FirstChild.Value;
+			XmlElement	suffixEl = nameEl["suffix"];
+			if(suffixEl != null && suffixEl.FirstChild != null)
+				suffix = suffixEl.FirstChild.Value;
 		}
 	}
 }

@@ -131,7 +131,7 @@ namespace NFTMfile
         /// </summary>
         public GenapiReturnCode formatCitation(IPerson p, FactID factID, RelationshipID relID, SourceID citID, out CGxmlDocument citXMLdoc)
         {
-			bool looking=false;
+			bool found=false;
 
             CGcitation cit=null;
 
@@ -196,7 +196,7 @@ namespace NFTMfile
                     
                     if (cit.m_cit.ID==citID)
 					{
-						looking=true;
+						found=true;
 						break;
 					}
 				}
@@ -204,12 +204,12 @@ namespace NFTMfile
 			else 
 			{
 				if (cit.m_cit.ID==citID)
-					looking=true;
+					found=true;
 			}
 
-			// looking is set only when an id matches, so not finding citID gives a null document
+			// found is set only when an id matches, so not finding citID gives a null document
 			// and r4after.
-			if (!looking)
+			if (!found)
 			{
 				citXMLdoc=null;
                 if (m_deb != null)
@@ -269,18 +269,18 @@ namespace NFTMfile
             eventList.AppendChild(citationElement);
 
             // Citation
-            XmlElement citation = citXMLdoc.CreateElement("formatted");
-            XmlText citationText;
-            citationText = citXMLdoc.CreateTextNode(cit.m_cit.ToString());
-            citation.AppendChild(citationText);
-            citationElement.AppendChild(citation);
+            XmlElement formatted = citXMLdoc.CreateElement("formatted");
+            XmlText formattedText;
+            formattedText = citXMLdoc.CreateTextNode(cit.m_cit.ToString());
+            formatted.AppendChild(formattedText);
+            citationElement.AppendChild(formatted);
 
             if (cit.m_cit.CitationText != null)
             {
-                XmlElement citationText2 = citXMLdoc.CreateElement("text");
-                XmlText citTexText = citXMLdoc.CreateTextNode(cit.m_cit.CitationText);
-                citationText2.AppendChild(citTexText);
-                citationElement.AppendChild(citationText2);
+                XmlElement citText = citXMLdoc.CreateElement("text");
+                XmlText citTextText = citXMLdoc.CreateTextNode(cit.m_cit.CitationText);
+                citText.AppendChild(citTextText);
+                citationElement.AppendChild(citText);
             }
 
             if (cit.m_cit.Location != null)

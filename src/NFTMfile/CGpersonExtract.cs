@@ -98,9 +98,9 @@ namespace NFTMfile
             m_parentIter=m_parents.GetEnumerator();
 
             XmlElement genderElement;
-            XmlNode genXPath;
-            XmlNode persXPath;
-            XmlNode p_idXPath;
+            XmlNode personsNode;
+            XmlNode personNode;
+            XmlNode idNode;
 
             int childID;
             string childString;
@@ -109,17 +109,17 @@ namespace NFTMfile
             // comment node would be used in its place.
             XmlNode root=Xperson.FirstChild;
             
-            genXPath=root["persons"];
+            personsNode=root["persons"];
 
-            if (genXPath==null) return false;
+            if (personsNode==null) return false;
 
-            persXPath=genXPath["person"];
+            personNode=personsNode["person"];
 
-            if (persXPath==null) return false;
+            if (personNode==null) return false;
 
-            p_idXPath=persXPath.Attributes.GetNamedItem("id");
-            if (p_idXPath!=null)
-                m_id=(PersonID)Convert.ToInt32(p_idXPath.Value);
+            idNode=personNode.Attributes.GetNamedItem("id");
+            if (idNode!=null)
+                m_id=(PersonID)Convert.ToInt32(idNode.Value);
             
             if (m_deb!=null)
             {
@@ -127,14 +127,14 @@ namespace NFTMfile
                m_deb.Flush();
             }
             
-            genderElement=persXPath["gender"];
+            genderElement=personNode["gender"];
             if (genderElement!=null)
                 m_gender=genderElement.FirstChild.Value;
 
             // Comments and text under person fall to the default case. Only the last name, note or
             // gender element found is kept; events, parents, children and relationships all
             // accumulate in document order.
-            XmlNode child = persXPath.FirstChild;
+            XmlNode child = personNode.FirstChild;
             
             while (child != null)
             {

@@ -257,32 +257,32 @@ namespace NFTMfile
             }
 
             // name processing
-            XmlElement xel2 = personXMLdoc.CreateElement("name");
+            XmlElement xel_name = personXMLdoc.CreateElement("name");
             if (p.Name != null)
             {
                 if (p.Name.GivenName != null && p.Name.GivenName.Length > 0)
                 {
-                    XmlElement xel3 = personXMLdoc.CreateElement("given");
-                    XmlText text1 = personXMLdoc.CreateTextNode(p.Name.GivenName);
-                    xel3.AppendChild(text1);
-                    xel2.AppendChild(xel3);
+                    XmlElement xel_given = personXMLdoc.CreateElement("given");
+                    XmlText txtgiven = personXMLdoc.CreateTextNode(p.Name.GivenName);
+                    xel_given.AppendChild(txtgiven);
+                    xel_name.AppendChild(xel_given);
                 }
                 if (p.Name.FamilyName != null && p.Name.FamilyName.Length > 0)
                 {
-                    XmlElement xel3 = personXMLdoc.CreateElement("family");
-                    XmlText text1 = personXMLdoc.CreateTextNode(p.Name.FamilyName);
-                    xel3.AppendChild(text1);
-                    xel2.AppendChild(xel3);
+                    XmlElement xel_family = personXMLdoc.CreateElement("family");
+                    XmlText txtfamily = personXMLdoc.CreateTextNode(p.Name.FamilyName);
+                    xel_family.AppendChild(txtfamily);
+                    xel_name.AppendChild(xel_family);
                 }
                 if (p.Name.NameSuffix != null && p.Name.NameSuffix.Length > 0)
                 {
-                    XmlElement xel3 = personXMLdoc.CreateElement("suffix");
-                    XmlText text1 = personXMLdoc.CreateTextNode(p.Name.NameSuffix);
-                    xel3.AppendChild(text1);
-                    xel2.AppendChild(xel3);
+                    XmlElement xel_suffix = personXMLdoc.CreateElement("suffix");
+                    XmlText txtsuffix = personXMLdoc.CreateTextNode(p.Name.NameSuffix);
+                    xel_suffix.AppendChild(txtsuffix);
+                    xel_name.AppendChild(xel_suffix);
                 }
             }
-            xel.AppendChild(xel2);
+            xel.AppendChild(xel_name);
 
             // gender processing
             if (m_deb != null)
@@ -291,8 +291,8 @@ namespace NFTMfile
                 m_deb.Flush();
             }
             XmlElement xel_gender = personXMLdoc.CreateElement("gender");
-            XmlText text2 = personXMLdoc.CreateTextNode(p.Sex.ToString());
-            xel_gender.AppendChild(text2);
+            XmlText txtgender = personXMLdoc.CreateTextNode(p.Sex.ToString());
+            xel_gender.AppendChild(txtgender);
             xel.AppendChild(xel_gender);
             if (m_deb != null)
             {
@@ -524,12 +524,12 @@ namespace NFTMfile
                             m_deb.Write("\t\t\tCGperson/getPerson relationship.Facts != null\n");
                             m_deb.Flush();
                         }
-                        FactID[] tpf = new FactID[NF];
-                        int ntpf = 0;
+                        FactID[] preferredFacts = new FactID[NF];
+                        int nPreferredFacts = 0;
                         foreach (IFact eDatum in relationship.Facts.GetPreferred())
                         {
-                            if (ntpf < NF)
-                                tpf[ntpf++] = eDatum.ID;
+                            if (nPreferredFacts < NF)
+                                preferredFacts[nPreferredFacts++] = eDatum.ID;
                         }
                         IList<IFact> facts = relationship.Facts.GetAll();
                         if (facts != null && facts.Count > 0)
@@ -556,9 +556,9 @@ namespace NFTMfile
                                 bool bPreferred = false;
                                 // A relationship fact is marked preferred only if its ID is among
                                 // the first NF IDs returned by GetPreferred.
-                                for (int i = 0; i < ntpf; i++)
+                                for (int i = 0; i < nPreferredFacts; i++)
                                 {
-                                    if (tpf[i] == fd.ID)
+                                    if (preferredFacts[i] == fd.ID)
                                     {
                                         bPreferred = true;
                                         break;
