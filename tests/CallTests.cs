@@ -16,7 +16,7 @@ namespace FTM17DLL.Tests
         {
             Host host = Host.Opened();
             char[] buf = Filled(20);
-            Assert.Equal(0, host.m_genapix.genapix((int)GenapiFunctionCodes.TOT_INDIV, ref buf, 10));
+            Assert.Equal((int)GenapiReturnCode.D4OK, host.m_genapix.genapix((int)GenapiFunctionCodes.TOT_INDIV, ref buf, 10));
             Assert.Equal("<genapi><pxxxxxxxxxx", new string(buf));
         }
 
@@ -25,7 +25,7 @@ namespace FTM17DLL.Tests
         {
             Host host = Host.Opened();
             char[] buf = Filled(20);
-            Assert.Equal(0, host.m_genapix.genapix((int)GenapiFunctionCodes.DEFINE_CALLBACKS, ref buf, 20));
+            Assert.Equal((int)GenapiReturnCode.D4OK, host.m_genapix.genapix((int)GenapiFunctionCodes.DEFINE_CALLBACKS, ref buf, 20));
             Assert.Equal("Done" + new string('\0', 16), new string(buf));
         }
 
